@@ -7,14 +7,14 @@ namespace Misarel.Entities
     /// <summary>
     /// A null message is replaced by a default text.
     /// </summary>
-    public DataException(string msg, Exception inner)
+    public DataException(string msg = null, Exception inner = null)
       : base(msg ?? "Ошибка при выполнении команды", inner)
     {
     }
   }
   public class UniqueConstraintException : DataException
   {
-    public UniqueConstraintException(string msg, Exception inner)
+    public UniqueConstraintException(string msg = null, Exception inner = null)
       : base(msg ?? "Нарушение условия уникальности", inner)
     {
     }

@@ -10,10 +10,10 @@ namespace Misarel.Entities
     {
         #region Properties
         
-        [PrimaryKey, ForeignKey("FK_2File", typeof(FileInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.NoAction)]
+        [PrimaryKey, ForeignKey("FK_2File", typeof(FileInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.No_Action)]
         public int FileId { get; set; }
         
-        [PrimaryKey, ForeignKey("FK_2Event", typeof(EventInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.NoAction)]
+        [PrimaryKey, ForeignKey("FK_2Event", typeof(EventInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.No_Action)]
         public int EventId { get; set; }
         #endregion
         

@@ -32,14 +32,14 @@ namespace Misarel.Entities
       protected set { _propertyDescId = value; }
     }
 
-    [DbNull(true), DbCollation(DbCollationAttribute.Collation.Nocase)]
+    [DbNull(true), DbCollation(DbCollationAttribute.Collation.NoCase)]
     public string Value
     {
       get { return _value; }
       protected set { _value = value; }
     }
 
-    [DbCollation(DbCollationAttribute.Collation.Nocase)]
+    [DbCollation(DbCollationAttribute.Collation.NoCase)]
     public string ValueUpper
     {
       // Recomputed from Value on every read, so the empty setter drops whatever the database

@@ -32,10 +32,10 @@ namespace Misarel.Entities
         /// FileId and TagId are both marked as key columns, so together they identify one file-tag
         /// link.
         /// </summary>
-        [PrimaryKey, ForeignKey("FK_file", typeof(FileInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.NoAction)]
+        [PrimaryKey, ForeignKey("FK_file", typeof(FileInformation), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.No_Action)]
         public int FileId { get; protected set; }
         
-        [PrimaryKey, ForeignKey("FK_tag", typeof(TagName), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.NoAction)]
+        [PrimaryKey, ForeignKey("FK_tag", typeof(TagName), SQLite.ForeignKeyAttribute.Action.Cascade, SQLite.ForeignKeyAttribute.Action.No_Action)]
         public int TagId { get; protected set; }
         #endregion
     }

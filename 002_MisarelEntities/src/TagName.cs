@@ -12,10 +12,10 @@ namespace Misarel.Entities
             "select count(*) from File2Tag _et01 where _et01.TagId = Id";
 
         #region Sql properties
-        [DbCollation(DbCollationAttribute.Collation.NOCASE), DbMaxLength(50)]
+        [DbCollation(DbCollationAttribute.Collation.NoCase), DbMaxLength(50)]
         public String Name { get; set; }
 
-        [DbCollation(DbCollationAttribute.Collation.RTRIM), DbMaxLength(50), DbIndex("UX_TagName")]
+        [DbCollation(DbCollationAttribute.Collation.RTrim), DbMaxLength(50), DbIndex("UX_TagName")]
         public virtual String NameUpper
         {
             get

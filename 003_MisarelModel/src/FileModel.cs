@@ -9,9 +9,6 @@ using Misarel.Entities.Filters;
 using Misarel.DataAccess.Dal;
 using Misarel.Entities.Documents;
 using System.Windows;
-using Misarel.Entities.Misc;
-using Misarel.Entities.Client;
-using Misarel.Entities.ShellObjects.Storage;
 using Microsoft.WindowsAPICodePack.Shell;
 using Misarel.Entities.Base;
 

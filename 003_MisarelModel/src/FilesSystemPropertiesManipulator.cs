@@ -3,12 +3,9 @@ using System.IO;
 using System.Linq;
 using Misarel.Utils;
 using Misarel.Entities;
-using Misarel.Entities.Data;
 using Misarel.Entities.Filters;
 using Misarel.DataAccess.Dal;
-using Misarel.Entities.ShellObjects;
 using Microsoft.WindowsAPICodePack.Shell;
-using Misarel.Entities.ShellObjects.Fields;
 using Misarel.Entities.Documents;
 
 namespace Misarel.Model

@@ -13,7 +13,7 @@ namespace SQLite
         public bool Unique { get; private set; }
         public bool Desc { get; private set; }
 
-        public DbIndexAttribute(string name, int order, bool unique, bool desc = false) :
+        public DbIndexAttribute(string name, int order = 0, bool unique = false, bool desc = false) :
             base(name)
         {
             this.Order = order;

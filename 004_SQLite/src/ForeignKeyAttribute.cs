@@ -68,9 +68,9 @@ namespace SQLite
 		/// </summary>
 		/// <param name="name">The name of the column.</param>
 		/// <param name="table">The table to which this column refers to.</param>
-		/// <param name="delete">The type of action to take if the target's foreign row value is deleted.</param>
-		/// <param name="update">The type of action to take if the target's foreign row value is updated.</param>
-		public ForeignKeyAttribute(string name, Type table, Action delete = Action.Cascade, Action update = Action.Set_Default)
+		/// <param name="onDelete">The type of action to take if the target's foreign row value is deleted.</param>
+		/// <param name="onUpdate">The type of action to take if the target's foreign row value is updated.</param>
+		public ForeignKeyAttribute(string name, Type table, Action onDelete = Action.Cascade, Action onUpdate = Action.Set_Default)
 			: base(name)
 		{
 			// AllowMultiple is true, so a property can carry several foreign keys, each with its
@@ -80,8 +80,8 @@ namespace SQLite
 			// When no rules are given, a delete cascades to the referring rows, while an update
 			// sets the default value instead. The defaults differ, so a change to either one
 			// alters behavior for every attribute that leaves the rules out.
-			DeleteAction = delete;
-			UpdateAction = update;
+			DeleteAction = onDelete;
+			UpdateAction = onUpdate;
 		}
 	}
 }

@@ -27,6 +27,7 @@ namespace Misarel.Service
             ServiceName = SERVICE_NAME;
             LogHelper.Source = SERVICE_NAME;
             AutoLog = false;
+            FolderModel.FolderSaved += FolderModel_FolderSaved;
         }
 
         private void FolderModel_FolderSaved( Folder obj )

@@ -25,6 +25,21 @@ namespace Misarel.Utils
         /// Bit 0x400 is taken by Error, so Sql sits at 0x800.
         /// </summary>
         Sql = 0x800,
+        FindFileError = File | Error,
+        FileCreated = File | Save,
+        FileDeleted = File | Delete,
+        FileRenamed = File | Rename,
+        DirectoryCreated = Folder | Save,
+        DirectoryDeleted = Folder | Delete,
+        DirectoryRenamed = Folder | Rename,
+        ServiceStart = Component | Start,
+        ServiceFinish = Component | Stop,
+        FileScanService_OnStart = Component | Start,
+        FileScanService_OnStop = Component | Stop,
+        FileScanService_AddComponent = Component | Volume | Save,
+        FileScanService_RemoveComponent = Component | Volume | Delete,
+        CatalogizComponent_FolderModel_FolderSaved = Component | Folder | Save,
+        FileScanServiceInstaller_OnCommitted = Component | Start | Error,
     }
 
     public enum LogLevel

@@ -98,7 +98,7 @@ namespace Misarel.Utils
         /// <summary>
         /// добавляет исключение в лог
         /// </summary>
-        public static void AddLog(Exception ex, LogCode code)
+        public static void AddLog(this Exception ex, LogCode code)
         {
             AddLog(null, ex, code);
         }

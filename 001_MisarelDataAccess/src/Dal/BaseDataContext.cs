@@ -94,15 +94,24 @@ namespace Misarel.DataAccess.Dal
             
         }
 
+        /// <summary>
+        /// A FiscalEntity gets its SaveDate stamped by the command.
+        /// </summary>
+        private int SaveCommand(T entity, Func<int> command)
+        {
+            var fiscal = entity as FiscalEntity;
+            return TryCommand(() => fiscal != null ? fiscal.SetSaveDateAndRunFunc(command) : command());
+        }
+
         protected virtual int Insert(T entity)
         {
-            return TryCommand(() => Connection.Insert(entity, GetExtra(OnInsert)));
+            return SaveCommand(entity, () => Connection.Insert(entity, GetExtra(OnInsert)));
         }
 
 
         protected virtual int Update(T entity)
         {
-            return TryCommand(() => Connection.Update(entity, GetExtra(OnUpdate)));
+            return SaveCommand(entity, () => Connection.Update(entity, GetExtra(OnUpdate)));
         }
 
 
@@ -353,6 +362,16 @@ namespace Misarel.DataAccess.Dal
 
         
 
+        protected override int Insert(T entity)
+        {
+            return InsertInner(entity);
+        }
+
+        protected override int Update(T entity)
+        {
+            return UpdateInner(entity);
+        }
+
         private int  InsertInner(T entity)
         {
             var ret = base.Insert(entity);
@@ -380,7 +399,15 @@ namespace Misarel.DataAccess.Dal
     public class EntityDataContext<T>  : KeyUpdatableDataContext<T, int>
         where T : KeyIntEntity, new()
     {
+        protected override bool IsNew(T entity)
+        {
+            return entity.IsNew;
+        }
 
+        protected override int GetKeyByEntity(T entity)
+        {
+            return entity.Id;
+        }
     }
 
 }

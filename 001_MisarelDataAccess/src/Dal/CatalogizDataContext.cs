@@ -18,9 +18,9 @@ namespace Misarel.DataAccess.Dal
 
         public Catalogiz GetNextScan()
         {
-            // Ascending order puts false NeedScan before true, then the oldest LastScan first;
+            // Flagged entries (NeedScan true) come first, then the oldest LastScan;
             // returns null when no folders are stored.
-            return GetAll().OrderBy(c => c.NeedScan)
+            return GetAll().OrderByDescending(c => c.NeedScan)
                             .ThenBy(c => c.LastScan)
                             .FirstOrDefault();
         }

@@ -64,7 +64,7 @@ namespace Misarel.DataAccess.Dal
             var cmd1 = new SQLiteCommandBuilder(typeof(TagName), null, "tn");
             // Builds a subquery that selects the tag ids of the given files through the
             // file-to-tag join; the outer query then fetches TagName rows whose Id is among them.
-            var cmd2 = new SQLiteCommandBuilder("et.TagId", string.Format("{0} fi join {1} tg on fi.Id=tg.FileId",
+            var cmd2 = new SQLiteCommandBuilder("tg.TagId", string.Format("{0} fi join {1} tg on fi.Id=tg.FileId",
                 SQLiteCommandBuilder.GetTableName<FileInformation>(), SQLiteCommandBuilder.GetTableName<File2Tag>()), null);
 
             cmd2.AddIn<int>("fi.Id", files.Select(e => e.Id).ToArray());

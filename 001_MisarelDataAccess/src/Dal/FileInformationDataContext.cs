@@ -18,7 +18,7 @@ namespace Misarel.DataAccess.Dal
                 .Where(f => f.VolumeId == volumeId)
                 .Where(f => f.FolderId == folderId)
                 .Where(f => f.NameUpper == filename)
-                .Where(f => onlyExist == false || f.State == Enums.FileInformationState.Actual)
+                .Where(f => onlyExist == false || f.State == FileState.Actual)
                 .FirstOrDefault();
         }
 
@@ -44,9 +44,9 @@ namespace Misarel.DataAccess.Dal
             // date stays.
             return GetTable()
                 .Where(t => t.VolumeId == volume.Id)
-                .Where(t => t.State != Enums.FileInformationState.Deleted)
+                .Where(t => t.State != FileState.Deleted)
                 .Where(t => fIds.Contains(t.FolderId))
-                .Update(t => t.State == Enums.FileInformationState.Deleted, t => t.SaveDate == System.DateTime.Now);
+                .Update(t => t.State == FileState.Deleted, t => t.SaveDate == System.DateTime.Now);
         }
     }
 }

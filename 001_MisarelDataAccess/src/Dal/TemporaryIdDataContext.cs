@@ -13,6 +13,14 @@ namespace Misarel.DataAccess.Dal
     /// </summary>
     public class TemporaryIdDataContext : BaseDataContext<TemporaryId>
     {
+        /// <summary>
+        /// The temporary table lives on the connection, so it is created with the context.
+        /// </summary>
+        public TemporaryIdDataContext()
+        {
+            Connection.CreateTable<TemporaryId>();
+        }
+
         #region -- Insert --    
         /// <summary>
         /// Execute table query and put Ids of result entities into data base.
@@ -43,8 +51,8 @@ namespace Misarel.DataAccess.Dal
         /// <returns>Count of inserted ids.</returns>
         public int InsertAll(IEnumerable<int> items)
         {
-            // Each int is cast to TemporaryId; the count returned leaves out ignored duplicates.
-            return Connection.InsertAll(items.Cast<TemporaryId>(), GetExtra(OnInsert));
+            // Each int becomes a TemporaryId; the count returned leaves out ignored duplicates.
+            return Connection.InsertAll(items.Select(i => new TemporaryId { Id = i }), GetExtra(OnInsert));
         }
 
         public override int Save(TemporaryId entity)

@@ -40,6 +40,14 @@ namespace Misarel.Entities.Base
     [SQLite.AutoIncrement]
     public K Id { get; protected set; }
 
+    /// <summary>
+    /// Takes the other entity's Id, so saving this one updates that record.
+    /// </summary>
+    public void SetId(KeyEntity<K> entity)
+    {
+      Id = entity.Id;
+    }
+
     public override int GetHashCode()
     {
       // The hash code depends on Id, so an entity held in a hash set before it gets its Id is

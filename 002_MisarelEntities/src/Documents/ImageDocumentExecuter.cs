@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Misarel.Utils;
 using Misarel.Utils.WinApi;
-using Misarel.Utils.NReco;
 
 namespace Misarel.Entities.Documents
 {

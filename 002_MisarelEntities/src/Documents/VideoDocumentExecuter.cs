@@ -1,6 +1,5 @@
 using Misarel.Utils;
 using Misarel.Utils.WinApi;
-using Misarel.Utils.NReco;
 
 
 namespace Misarel.Entities.Documents

@@ -20,6 +20,11 @@ namespace Misarel.DataAccess.Dal.Finders
         /// <returns>Found entities.</returns>
         public abstract IEnumerable<T> Find();
 
+        protected Finder(F filter)
+        {
+            Filter = filter;
+        }
+
         /// <summary>
         /// Filter of the search.
         /// </summary>

@@ -1,0 +1,9 @@
+using System;
+
+namespace Misarel.DataAccess.Dal
+{
+    public interface IDataContext : IDisposable
+    {
+        void RunInTransaction(Action action);
+    }
+}

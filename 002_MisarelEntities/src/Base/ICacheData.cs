@@ -1,0 +1,10 @@
+using System;
+
+namespace Misarel.Entities.Base
+{
+  public interface ICacheData
+  {
+    DateTime CacheCreateTime { get; set; }
+    bool IsExpired();
+  }
+}

@@ -1,0 +1,7 @@
+namespace Misarel.Entities
+{
+  public interface IFileSystemItem
+  {
+    int VolumeId { get; }
+  }
+}

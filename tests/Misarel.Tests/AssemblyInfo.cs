@@ -1,0 +1,4 @@
+using Xunit;
+
+// The program keeps one database file.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
