@@ -154,7 +154,7 @@ namespace Misarel.Utils
                 .Select(v => (int)Convert.ChangeType(v, typeof(int)))
                 .Where(i => i != 0)
                 .Where(i => (i & intValue) == i)
-                .Select(i => (F)Convert.ChangeType(i, typeof(F)));
+                .Select(i => (F)Enum.ToObject(typeof(F), i));
         }
 
         /// <summary>

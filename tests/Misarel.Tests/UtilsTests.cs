@@ -19,8 +19,8 @@ namespace Misarel.Tests
         public void EnumHelper_FlagsToArrayAndBack_AndLookups()
         {
             var code = LogCode.File | LogCode.Error;
-            Assert.Equal(new[] { LogCode.File, LogCode.Error, LogCode.FindFileError }, code.FlagToArray());
-            Assert.Equal(new[] { LogCode.File, LogCode.Error }, code.ToFlagsValue());
+            Assert.True(new[] { LogCode.File, LogCode.Error, LogCode.FindFileError }.SequenceEqual(code.FlagToArray()));
+            Assert.True(new[] { LogCode.File, LogCode.Error }.SequenceEqual(code.ToFlagsValue()));
             Assert.Equal(code, code.ToFlagsValue().SumFlags());
             Assert.Equal(LogCode.FindFileError, code);
             Assert.True(typeof(LogCode).IsFlagEnum());
