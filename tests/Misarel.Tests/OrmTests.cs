@@ -192,10 +192,5 @@ namespace Misarel.Tests
             Assert.Equal(new object[] { "%.TXT", a.Id, b.Id, a.Id, b.Id + 1, "c.txt" }, builder.BindParams);
         }
 
-        [SQLite.DbTable(null, "sqlite_master")]
-        private class SqliteMaster
-        {
-            public string name { get; set; }
-        }
     }
 }

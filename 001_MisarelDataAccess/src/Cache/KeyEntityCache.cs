@@ -35,8 +35,9 @@ namespace Misarel.DataAccess.Cache
                 {
                     var cash = _cash;
                     // Keys are copied into an array before removal so the dictionary is not
-                    // changed while the query is enumerating it.
-                    Remove(cash.Where(kv => ((ICacheData)kv.Value).IsExpired()).Select(kv => kv.Key).ToArray());
+                    // changed while the query is enumerating it; a stored null (an id not found)
+                    // goes too.
+                    Remove(cash.Where(kv => kv.Value == null || ((ICacheData)kv.Value).IsExpired()).Select(kv => kv.Key).ToArray());
                 }
                 finally
                 {

@@ -94,7 +94,7 @@ namespace Misarel.DataAccess.Dal
             // A null func returns default(T) without touching the database.
             T ret = default(T);
             if (func != null)
-                RunInTransaction(() => ret = func());
+                RunInTransaction(() => { ret = func(); });
             return ret;
         }
 
