@@ -47,7 +47,7 @@ namespace Misarel.Model
 
         public static int RenameFolder(this Volume volume, string oldname, string newname)
         {
-            Folder folder = new Folder(volume, oldname);
+            Folder folder = FindFolder(volume, oldname) ?? new Folder(volume, oldname);
             // Position of the renamed folder's last segment; in each child's path the segment at
             // this index is replaced.
             int index = folder.Paths.Length - 1;
