@@ -33,11 +33,14 @@ namespace Misarel.Tests
             Catalogiz = CatalogizWrapper.CreateCatalogizWrapper(Folder.Id, FileSystemType.Folder);
         }
 
-        public string Write(string relative, string text = "text")
+        /// <summary>
+        /// Unique content unless given: FileSaver takes over a deleted record of the same hash.
+        /// </summary>
+        public string Write(string relative, string text = null)
         {
             var path = Path.Combine(Catalogued, relative);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            File.WriteAllText(path, text ?? Data.Unique());
             return path;
         }
 
