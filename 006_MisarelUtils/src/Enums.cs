@@ -36,10 +36,10 @@ namespace Misarel.Utils
         ServiceFinish = Component | Stop,
         FileScanService_OnStart = Component | Start,
         FileScanService_OnStop = Component | Stop,
-        FileScanService_AddComponent = Component | Volume | Save,
-        FileScanService_RemoveComponent = Component | Volume | Delete,
+        FileScanService_AddComponent = Component | Save,
+        FileScanService_RemoveComponent = Component | Delete,
         CatalogizComponent_FolderModel_FolderSaved = Component | Folder | Save,
-        FileScanServiceInstaller_OnCommitted = Component | Start | Error,
+        FileScanServiceInstaller_OnCommitted = Component,
     }
 
     public enum LogLevel
