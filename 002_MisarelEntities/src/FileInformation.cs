@@ -29,12 +29,11 @@ namespace Misarel.Entities
     [ForeignKey("FK_volume", typeof(Volume))]
     public int VolumeId { get; set; }
 
-    [ForeignKey("FK_folder", typeof(Folder)), DbIndex("IX_FilePath", 0)]
+    [ForeignKey("FK_folder", typeof(Folder))]
     public int FolderId { get; set; }
 
     public string Name { get; set; }
 
-    [DbIndex("IX_FilePath", 1)]
     public string NameUpper
     {
       get { return (Name ?? "").ToUpper(); }
@@ -49,7 +48,6 @@ namespace Misarel.Entities
 
     public DocumentType DocumentType { get; set; }
 
-    [DbIndex("IX_FileHash")]
     public string Hash { get; set; }
 
     public FileState State { get; set; }

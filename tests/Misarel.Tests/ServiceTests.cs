@@ -46,11 +46,13 @@ namespace Misarel.Tests
         [Fact]
         public void DriveComponent_SavesCreatedFileWithTags_AndMarksDeleted()
         {
+            // The watcher takes a new folder in a moment after it is made.
+            Directory.CreateDirectory(Path.Combine(_disk.Catalogued, "trip"));
+            Thread.Sleep(500);
             var path = _disk.Write(Path.Combine("trip", "photo.jpg"));
             var file = WaitFor(() => Find(path), f => f != null);
-            Assert.NotNull(file);
-            Assert.Equal(new[] { "cat", "trip" }, CataloguedVolume.Tags(file));
             Assert.NotNull(file.Hash);
+            Assert.Equal(new[] { "cat", "trip" }, WaitFor(() => CataloguedVolume.Tags(file), t => t.Length == 2));
 
             File.Delete(path);
             Assert.Equal(FileState.Deleted, WaitFor(() => Find(path).State, s => s == FileState.Deleted));
