@@ -213,7 +213,7 @@ namespace Misarel.Service
                 fswFile_Deleted(
                     sender,
                     new FileSystemEventArgs(e.ChangeType, Path.GetDirectoryName(e.OldFullPath),
-                        e.OldName)
+                        Path.GetFileName(e.OldFullPath))
                 );
             }
             // The new path is checked separately, so a file moved into or out of a catalogued area
@@ -225,7 +225,7 @@ namespace Misarel.Service
                 fswFile_Created(
                     sender,
                     new FileSystemEventArgs(e.ChangeType, Path.GetDirectoryName(e.FullPath),
-                        e.Name)
+                        Path.GetFileName(e.FullPath))
                 );
             }
         }

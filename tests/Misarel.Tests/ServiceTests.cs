@@ -64,8 +64,10 @@ namespace Misarel.Tests
             var path = _disk.Write("old.txt");
             Assert.NotNull(WaitFor(() => Find(path), f => f != null));
             var renamed = Path.Combine(_disk.Catalogued, "new.txt");
-            File.Move(path, renamed);
-            Assert.Equal(FileState.Actual, WaitFor(() => Find(renamed), f => f != null).State);
+            // mv renames in place, as a user does; Mono's File.Move links and unlinks, which the
+            // watcher reports as a create and a delete.
+            Process.Start("mv", string.Format("\"{0}\" \"{1}\"", path, renamed)).WaitForExit();
+            Assert.Equal(FileState.Actual, WaitFor(() => Find(renamed), f => f != null)?.State);
             // The old record is left Deleted, or taken over by the new name as a file of the same hash.
             var old = WaitFor(() => Find(path), f => f == null || f.State == FileState.Deleted);
             Assert.True(old == null || old.State == FileState.Deleted);
