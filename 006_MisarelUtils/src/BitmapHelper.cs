@@ -14,26 +14,21 @@ namespace Misarel.Utils
     {
         public static byte[] ToBytes(this Stream stream)
         {
-            // Non-seekable streams are read from their current position.
+            // Non-seekable streams are read from their current position, to their end.
             if (stream.CanSeek) stream.Position = 0;
             using (var br = new BinaryReader(stream))
+            using (var ms = new MemoryStream())
             {
-                // Lengths over int.MaxValue overflow the cast; a single Read may also return fewer
-                // bytes than requested.
-                var len = (int)stream.Length;
-                var bytes = new byte[len];
-                br.Read(bytes, 0, len);
-                return bytes;
+                stream.CopyTo(ms);
+                return ms.ToArray();
             }
         }
 
         public static Image ToImage(this byte[] byteArray)
         {
             if (byteArray == null) return null;
-            // The stream is disposed right after construction, while GDI+ Bitmap may need it to
-            // stay open for later access.
-            using (var ms = new MemoryStream(byteArray))
-                return new Bitmap(ms);
+            // The stream is left open: GDI+ Bitmap needs it for as long as the image is used.
+            return new Bitmap(new MemoryStream(byteArray));
         }
 
         public static byte[] ToByteArrayJpeg(this BitmapSource bitmapSource)
@@ -44,9 +39,7 @@ namespace Misarel.Utils
             {
                 encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
                 encoder.Save(stream);
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written data; trailing bytes are zero.
-                return stream.GetBuffer();
+                return stream.ToArray();
             }
         }
 

@@ -24,11 +24,9 @@ namespace Misarel.Utils
         /// <returns>Коллекция коллекций</returns>
         public static IEnumerable<IEnumerable<T>> DivideEnumerable<T>(this IEnumerable<T> source, int number)
         {
-            var index = 0;
-            // The counter is captured and advances as elements are grouped, so chunks are
-            // consecutive: 7 items with number 3 give sizes 3, 3, 1. A zero number throws on
-            // division.
-            return source.GroupBy(t => index++ / number);
+            // Each enumeration numbers the elements afresh, so chunks are consecutive: 7 items
+            // with number 3 give sizes 3, 3, 1. A zero number throws on division.
+            return source.Select((t, index) => new { t, index }).GroupBy(x => x.index / number, x => x.t);
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace Misarel.Utils
         /// </summary>
         public virtual bool Equals(T x, T y)
         {
-            // Throws if the key function returns null for x, since Equals is called on the result.
-            return EqualFunc(x).Equals(EqualFunc(y));
+            // The default comparer takes null keys: two nulls are equal.
+            return EqualityComparer<R>.Default.Equals(EqualFunc(x), EqualFunc(y));
         }
 
         /// <summary>
@@ -33,8 +33,9 @@ namespace Misarel.Utils
         /// </summary>
         public virtual int GetHashCode(T obj)
         {
-            // Hash must come from the same key as Equals so equal items land in the same bucket.
-            return EqualFunc(obj).GetHashCode();
+            // Hash must come from the same key as Equals so equal items land in the same bucket;
+            // a null key hashes to 0.
+            return EqualityComparer<R>.Default.GetHashCode(EqualFunc(obj));
         }
     }
 
@@ -58,8 +59,6 @@ namespace Misarel.Utils
         /// </summary>
         public virtual bool Equals(T x, T y)
         {
-            // Hash below ignores EqualFunc, so items that EqualFunc treats as equal but hash
-            // differently are missed by hash-based collections.
             return EqualFunc(x, y);
         }
 
@@ -68,8 +67,9 @@ namespace Misarel.Utils
         /// </summary>
         public virtual int GetHashCode(T obj)
         {
-            // Null maps to 0 so null items can be hashed.
-            return obj == null ? 0 : obj.GetHashCode();
+            // EqualFunc gives no key to hash, so every item hashes alike and hash-based
+            // collections compare by EqualFunc alone.
+            return 0;
         }
     }
 

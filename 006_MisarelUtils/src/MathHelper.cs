@@ -51,8 +51,10 @@ namespace Misarel.Utils
         /// <returns>НОК(a,b).</returns>
         public static int GetNOK(this int a, int b)
         {
+            // Divided before multiplying, so only a result past int overflows; 0 and 0 give 0.
+            var nod = GetNOD(a, b);
             return
-                Math.Abs(a * b / GetNOD(a, b));
+                nod == 0 ? 0 : Math.Abs(a / nod * b);
         }
     }
 }

@@ -90,8 +90,8 @@ namespace Misarel.Utils
         {
             try
             {
-                // The query is lazy, so this try block only covers building it; exceptions thrown
-                // while the caller enumerates do not reach the catch below.
+                // This level is read here, so its exceptions reach the catch below; each deeper
+                // level is read, with its own catch, when the caller gets to it.
                 IEnumerable<T> result =
                     GetBrancesTopOnly(parentBranch)
                     .Where(b => BranchPattern(b, level))
@@ -99,12 +99,12 @@ namespace Misarel.Utils
                     {
                         OnPopulate(new PopulateEventArgs(s, false));
                         return s;
-                    });
+                    }).ToList();
 
                 if (!topOnly)
                 {
-                    // Enumerating result twice runs the Populate event twice per top branch, once
-                    // for the branch itself and again when descending into it.
+                    // The list is read twice, once for the branches themselves and again when
+                    // descending into them; Populate runs once per branch.
                     result = result.Concat(result.SelectMany(s => GetBrances(s, topOnly, level + 1)));
                 }
                 return result;
@@ -132,23 +132,23 @@ namespace Misarel.Utils
         {
             try
             {
-                var result = 
+                IEnumerable<T> result = 
                     GetSheetsTopOnly(parentBranch)
                     .Where(SheetPattern)
                     .Select(s =>
                     {
                         OnPopulate(new PopulateEventArgs(s,true));
                         return s;
-                    });
+                    }).ToList();
                 if (!topOnly)
                 {
-                    // The level is raised once for the whole call, so every child branch here is
-                    // filtered against the same depth.
-                    level++;
+                    // Child branches are filtered at this call's level, as in GetBrances (0 for
+                    // direct children), and read here so their exceptions reach the catch below.
                     result = result.Concat(
                         GetBrancesTopOnly(parentBranch)
                         .Where(b => BranchPattern(b, level))
-                        .SelectMany(s => GetSheets(s, topOnly, level))
+                        .ToList()
+                        .SelectMany(s => GetSheets(s, topOnly, level + 1))
                         );
                 }
                 return result;

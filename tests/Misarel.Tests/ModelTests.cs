@@ -96,7 +96,7 @@ namespace Misarel.Tests
             var removed = _disk.Write(Path.Combine("sub", "b.pdf"));
             _disk.Write(Path.Combine(".hidden", "c.txt"));
             _disk.Write("d.exe");
-            var deep = string.Join(Path.DirectorySeparatorChar.ToString(), Enumerable.Repeat("d", 30));
+            var deep = string.Join(Path.DirectorySeparatorChar.ToString(), Enumerable.Repeat("d", 31));
             _disk.Write(Path.Combine(deep, "too-deep.txt"));
             _disk.Write(Path.Combine(Path.GetDirectoryName(deep), "deep.txt"));
 

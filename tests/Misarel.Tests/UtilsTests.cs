@@ -38,12 +38,16 @@ namespace Misarel.Tests
             Assert.Equal(32, (-1).GetOneCount());
             Assert.Equal(6, 12.GetNOD(18));
             Assert.Equal(36, 12.GetNOK(18));
+            Assert.Equal(300000, 50000.GetNOK(60000));
+            Assert.Equal(0, 0.GetNOK(0));
         }
 
         [Fact]
         public void CollectionHelper_DividesInOrderAndChecksIn()
         {
-            var parts = Enumerable.Range(1, 7).DivideEnumerable(3).Select(p => p.ToArray()).ToArray();
+            var chunks = Enumerable.Range(1, 7).DivideEnumerable(3);
+            Assert.Equal(3, chunks.Count());
+            var parts = chunks.Select(p => p.ToArray()).ToArray();
             Assert.Equal(new[] { 3, 3, 1 }, parts.Select(p => p.Length));
             Assert.Equal(new[] { 7 }, parts[2]);
             Assert.True(2.In(1, 2));
@@ -120,6 +124,11 @@ namespace Misarel.Tests
             var set = new HashSet<string>(new[] { "a", "A", "b" }, new FuncEqualityComparer<string, string>(s => s.ToUpper()));
             Assert.Equal(2, set.Count);
             Assert.True(new FuncEqualityComparer<int>((x, y) => x % 2 == y % 2).Equals(1, 3));
+            Assert.Equal(2, new[] { 1, 3, 2, 4 }.Distinct(new FuncEqualityComparer<int>((x, y) => x % 2 == y % 2)).Count());
+            var byKey = new FuncEqualityComparer<string, string>(s => s);
+            Assert.True(byKey.Equals(null, null));
+            Assert.False(byKey.Equals(null, "a"));
+            Assert.Equal(2, new HashSet<string>(new[] { null, "a", null }, byKey).Count);
         }
 
         [Fact]
@@ -166,6 +175,55 @@ namespace Misarel.Tests
         {
             using (var stream = new MemoryStream(Encoding.ASCII.GetBytes("abc")))
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", HashHelper<SHA1CryptoServiceProvider>.ComputeHashToString(stream));
+        }
+
+        private class Tree : TreePopulator<string>
+        {
+            public int Queries;
+            public readonly List<string> Levels = new List<string>();
+            protected override bool BranchPattern(string branch, int level)
+            {
+                Levels.Add(branch + level);
+                return true;
+            }
+            protected override bool SheetPattern(string sheet) { return true; }
+            protected override IEnumerable<string> GetBrancesTopOnly(string parentBranch)
+            {
+                Queries++;
+                if (parentBranch == "x") return Unreadable();
+                return parentBranch.Length < 2 ? new[] { parentBranch + "a", parentBranch + "c" } : new string[0];
+            }
+            protected override IEnumerable<string> GetSheetsTopOnly(string parentBranch)
+            {
+                return new[] { parentBranch + ".f" };
+            }
+            private static IEnumerable<string> Unreadable()
+            {
+                yield return "xa";
+                throw new IOException("bad");
+            }
+        }
+
+        [Fact]
+        public void TreePopulator_PopulatesOncePerNodeByLevel_AndReportsErrors()
+        {
+            var tree = new Tree();
+            var populated = 0;
+            tree.Populate += (s, e) => populated++;
+            Assert.Equal(new[] { "a", "c", "aa", "ac", "ca", "cc" }, tree.GetBrances(""));
+            Assert.Equal(6, populated);
+            Assert.Equal(7, tree.Queries);
+
+            Assert.Equal(7, tree.GetSheets("").Count());
+            Assert.Equal(new[] { "a0", "c0", "aa1", "ac1", "ca1", "cc1" }, tree.Levels.Skip(6));
+
+            var failed = new List<string>();
+            var throwError = false;
+            tree.PopulateExceptionOccurred += (s, e) => { failed.Add(e.Node); e.Throw = throwError; };
+            Assert.Empty(tree.GetSheets("x"));
+            Assert.Equal(new[] { "x" }, failed);
+            throwError = true;
+            Assert.Throws<TreePopulator<string>.PopulateException>(() => tree.GetBrances("x").ToList());
         }
 
         [Fact]
