@@ -256,8 +256,13 @@ namespace Misarel.Tests
                 var tag = dc.GetOrAddName(Data.Unique("c"));
                 raw.Db.Execute("update TagName set Name = ? where Id = ?", "changed", tag.Id);
                 Assert.Same(tag, dc.GetById(tag.Id));
+                var copy = new TagName { Name = Data.Unique("c") };
+                copy.SetId(tag);
+                dc.Save(copy);
+                Assert.Same(copy, dc.GetById(tag.Id));
                 Assert.Equal(1, dc.DeleteByExpression(t => t.Id == tag.Id));
                 Assert.Null(dc.GetById(tag.Id));
+                Assert.Equal(0, dc.DeleteByExpression(t => t.Id == tag.Id));
             }
         }
 

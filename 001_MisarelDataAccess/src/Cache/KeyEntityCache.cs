@@ -35,9 +35,8 @@ namespace Misarel.DataAccess.Cache
                 {
                     var cash = _cash;
                     // Keys are copied into an array before removal so the dictionary is not
-                    // changed while the query is enumerating it; a stored null (an id not found)
-                    // goes too.
-                    Remove(cash.Where(kv => kv.Value == null || ((ICacheData)kv.Value).IsExpired()).Select(kv => kv.Key).ToArray());
+                    // changed while the query is enumerating it.
+                    Remove(cash.Where(kv => ((ICacheData)kv.Value).IsExpired()).Select(kv => kv.Key).ToArray());
                 }
                 finally
                 {
@@ -58,9 +57,12 @@ namespace Misarel.DataAccess.Cache
 
         public T GetById(K id, Func<K, T> resolver)
         {
-            // The resolver may return null; GetOrAdd then stores null under that id, so later
-            // calls return null without asking the resolver again.
-            return _cash.GetOrAdd(id, k => SetCashDate(resolver(k)));
+            // The resolver may return null; that is returned and not stored, so the cache holds
+            // no nulls and a later call asks the resolver again.
+            T ret;
+            if (!_cash.TryGetValue(id, out ret) && (ret = resolver(id)) != null)
+                ret = _cash.GetOrAdd(id, SetCashDate(ret));
+            return ret;
         }
 
         public IEnumerable<T> GetByIds(IEnumerable<K> ids, Func<IEnumerable<K>, IEnumerable<T>> resolver)
@@ -105,9 +107,8 @@ namespace Misarel.DataAccess.Cache
 
         public void AddOrUpdate(T entity)
         {
-            // A fresh entry keeps whatever CacheCreateTime the entity already has; only replacing
-            // an existing entry stamps the current time.
-            _cash.AddOrUpdate(entity.Id, entity, (i, e) => SetCashDate(entity));
+            // A fresh entry and a replaced one are both stamped with the current time.
+            _cash.AddOrUpdate(entity.Id, SetCashDate(entity), (i, e) => entity);
         }
 
         public void Clear()
