@@ -144,7 +144,7 @@ namespace Misarel.Tests
             Assert.Equal("Name", new FileFilter().GetOrderByColumn());
             Assert.Equal("Hash", new FileFilter { OrderBy = f => f.Hash }.GetOrderByColumn());
             Expression<Func<FileInformation, object>> byState = f => f.State;
-            Assert.Throws<InvalidCastException>(() => new FileFilter { OrderBy = byState }.GetOrderByColumn());
+            Assert.Equal("State", new FileFilter { OrderBy = byState }.GetOrderByColumn());
         }
 
         [Fact]

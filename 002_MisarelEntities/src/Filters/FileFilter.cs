@@ -40,15 +40,15 @@ namespace Misarel.Entities.Filters
         public bool OrderByDirection { get; set; }
         
         /// <summary>
-        /// With no OrderBy the column is "Name". Otherwise OrderBy must select a member directly.
-        /// Any other body throws InvalidCastException, including the Convert node a value-type
-        /// member gets.
+        /// With no OrderBy the column is "Name". Otherwise OrderBy must select a member, directly
+        /// or inside the Convert node a value-type member gets; any other body throws
+        /// InvalidCastException.
         /// </summary>
         public string GetOrderByColumn()
         {
             if (OrderBy == null)
                 return "Name";
-            var member = (MemberExpression)OrderBy.Body;
+            var member = (OrderBy.Body as MemberExpression) ?? (MemberExpression)((UnaryExpression)OrderBy.Body).Operand;
             var memberName = member.Member.Name;
             return memberName;
         }
