@@ -82,10 +82,10 @@ namespace Misarel.Model
                            .Select(pr =>
                            {
                                // Matches by canonical name; a property is inserted when it has no
-                               // stored value or its value differs, so unchanged values add no
-                               // row.
+                               // stored value or its value differs in its stored text (arrays and
+                               // dates compare by content), so unchanged values add no row.
                                var old = oldProps.FirstOrDefault(p => p.PropertyDescription.CanonicalName == pr.PropertyDescription.CanonicalName);
-                               if (old == null || !Equals(old.Value, pr.Value))
+                               if (old == null || old.StringValue != pr.StringValue)
                                    return pr;
                                return null;
                            }).Where(pr=>pr!=null).ToArray();

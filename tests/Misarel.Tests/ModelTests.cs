@@ -75,6 +75,7 @@ namespace Misarel.Tests
             Assert.Equal(new[] { "cat", "sub" }, CataloguedVolume.Tags(file));
             using (var dc = new File2PropertyDataContext())
                 Assert.Equal("3", dc.GetProperties(file).Single(p => p.PropertyDescription.CanonicalName == "System.Size").StringValue);
+            Assert.Equal(0, new FilesSystemPropertiesManipulator(file).UpdateSystemProperties());
 
             Assert.Equal(file.Id, saver.SaveOneFile(path).Id);
             File.WriteAllText(path, "abcd");
