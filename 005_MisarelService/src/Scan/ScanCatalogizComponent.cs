@@ -4,6 +4,7 @@ using Misarel.Entities;
 using Misarel.Model.Classes;
 
 using Misarel.Model.Scanner;
+using Misarel.Utils;
 
 
 namespace Misarel.Service.Scan
@@ -61,8 +62,10 @@ namespace Misarel.Service.Scan
                 }
 
             }
-            catch
+            catch (System.Exception ex)
             {
+                // The error is logged; the timer still starts again below.
+                ex.AddLog(LogCode.Error);
             }
             finally
             {
