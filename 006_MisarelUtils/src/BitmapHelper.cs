@@ -16,7 +16,7 @@ namespace Misarel.Utils
         {
             // Non-seekable streams are read from their current position, to their end.
             if (stream.CanSeek) stream.Position = 0;
-            using (var br = new BinaryReader(stream))
+            using (stream)
             using (var ms = new MemoryStream())
             {
                 stream.CopyTo(ms);
