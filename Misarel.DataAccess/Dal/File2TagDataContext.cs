@@ -61,16 +61,16 @@ namespace Misarel.DataAccess.Dal
 
         public ICollection<TagName> GetTagNames(IEnumerable<FileInformation> files)
         {
-            var cmd1 = new SQLiteCommandBuilder(typeof(TagName), null, "tn");
+            var tagsCommand = new SQLiteCommandBuilder(typeof(TagName), null, "tn");
             // Builds a subquery that selects the tag ids of the given files through the
             // file-to-tag join; the outer query then fetches TagName rows whose Id is among them.
-            var cmd2 = new SQLiteCommandBuilder("tg.TagId", string.Format("{0} fi join {1} tg on fi.Id=tg.FileId",
+            var tagIdsCommand = new SQLiteCommandBuilder("tg.TagId", string.Format("{0} fi join {1} tg on fi.Id=tg.FileId",
                 SQLiteCommandBuilder.GetTableName<FileInformation>(), SQLiteCommandBuilder.GetTableName<File2Tag>()), null);
 
-            cmd2.AddIn<int>("fi.Id", files.Select(e => e.Id).ToArray());
-            cmd1.AddIn("tn.Id", "in", cmd2);
+            tagIdsCommand.AddIn<int>("fi.Id", files.Select(e => e.Id).ToArray());
+            tagsCommand.AddIn("tn.Id", "in", tagIdsCommand);
 
-            return cmd1.CreateCommand(Connection).ExecuteQuery<TagName>();
+            return tagsCommand.CreateCommand(Connection).ExecuteQuery<TagName>();
         }
 
         public int AddTag(FileInformation file, string tagName)

@@ -40,13 +40,13 @@ namespace Misarel.Entities.Documents
             var uext = ext.Trim().ToUpper();
             // SingleOrDefault throws if two executer types register the same extension, so each
             // extension may belong to only one executer.
-            var alle = _allExts.SelectMany(x => x.ExecuterFileExtentions)
+            var executerExts = _allExts.SelectMany(x => x.ExecuterFileExtentions)
                 .SingleOrDefault(e => e.FileExtentions.Contains(uext));
-            if (alle == null)
+            if (executerExts == null)
                 return null;
             // Passing true allows a non-public parameterless constructor. A type without any
             // parameterless constructor throws here.
-            var res = (DocumentExecuter)Activator.CreateInstance(alle.ExecuterType, true);
+            var res = (DocumentExecuter)Activator.CreateInstance(executerExts.ExecuterType, true);
             res.FileExt = uext;
             return res;
         }
@@ -88,10 +88,10 @@ namespace Misarel.Entities.Documents
         public static ICollection<string> GetExtensionsForDocumentType(DocumentType documentType)
         {
             // An unregistered document type gives an empty array, never null.
-            var apm = _allExts.FirstOrDefault(e => e.DocumentType == documentType);
-            return apm == null ? 
+            var documentExts = _allExts.FirstOrDefault(e => e.DocumentType == documentType);
+            return documentExts == null ? 
                 new string[0] : 
-                   apm.ExecuterFileExtentions.SelectMany(e => e.FileExtentions).ToArray();
+                   documentExts.ExecuterFileExtentions.SelectMany(e => e.FileExtentions).ToArray();
         }
         
         public static ICollection<DocumentType> GetActualDocumentTypes()

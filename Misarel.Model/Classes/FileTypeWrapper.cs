@@ -24,7 +24,7 @@ namespace Misarel.Model.Classes
         /// Loads properties once per wrapper and keeps only browsable ones; later changes in the
         /// store are not picked up.
         /// </summary>
-        private IEnumerable<FileSystemPropertyDescriptor> GetPr()
+        private IEnumerable<FileSystemPropertyDescriptor> GetBrowsableProperties()
         {
             if (_properties == null)
             {
@@ -57,7 +57,7 @@ namespace Misarel.Model.Classes
 
         public override PropertyDescriptorCollection GetProperties()
         {
-            return new PropertyDescriptorCollection(GetPr().Cast<PropertyDescriptor>().ToArray());
+            return new PropertyDescriptorCollection(GetBrowsableProperties().Cast<PropertyDescriptor>().ToArray());
         }
 
         public override string ToString()
