@@ -9,9 +9,7 @@ namespace Misarel.Model
     {
         public int Run()
         {
-            var res = CleanFiles();
-            
-			return res;
+            return CleanFiles();
         }
 
         /// <summary>
@@ -26,7 +24,7 @@ namespace Misarel.Model
 
                 using (var dal = new FileInformationDataContext())
                 {
-                    return dal.DeleteByExpression(f => f.SaveDate < sDate && (FileState)f.State == FileState.Undefined);
+                    return dal.DeleteByExpression(f => f.SaveDate < sDate && f.State == FileState.Undefined);
                 }
             }
             catch { }

@@ -12,8 +12,7 @@ namespace Misarel.Utils
         public static string GetPropertyName<T>(this Expression<Func<T>> action)
         {
             var expr = (MemberExpression) action.Body;
-            string name = expr.Member.Name;
-            return name;
+            return expr.Member.Name;
         }
     }
 }

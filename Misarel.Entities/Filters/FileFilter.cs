@@ -49,8 +49,7 @@ namespace Misarel.Entities.Filters
             if (OrderBy == null)
                 return "Name";
             var member = (OrderBy.Body as MemberExpression) ?? (MemberExpression)((UnaryExpression)OrderBy.Body).Operand;
-            var memberName = member.Member.Name;
-            return memberName;
+            return member.Member.Name;
         }
     }
 }
